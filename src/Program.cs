@@ -95,17 +95,11 @@ namespace factors
                             j1++;
                         }
 
-                    // Each division is truncated to an integer before D - M*M is taken. So D is
-                    // built from rounded moments and can come out slightly off, even negative for
-                    // a flat area.
+                    // D - выборочная дисперсия по точным суммам: (j1*Sx2 - Sx*Sx) / (j1*(j1-1)),
+                    // пока M[i1] хранит сумму Sx, а D[i1] - сумму квадратов Sx2. Если окрестность
+                    // из одного пикселя, j1-1 равно нулю и деление даёт NaN до приведения к int.
+                    D[i1] = (int)((double)(j1 * D[i1] - M[i1] * M[i1]) / (double)(j1 * (j1 - 1)));
                     M[i1] = (int)((float)M[i1] / (float)j1);
-                    D[i1] = (int)((float)D[i1] / (float)j1);
-
-                    D[i1] = (D[i1] - M[i1] * M[i1]);
-                    // Multiplying by j1/(j1-1) turns the population variance into the sample
-                    // variance. If the neighbourhood holds a single pixel, j1-1 is zero and the
-                    // float division gives infinity or NaN before the cast to int.
-                    D[i1] = (int)(D[i1] * ((float)j1/(float)(j1-1)));
                 }            
             }
 
