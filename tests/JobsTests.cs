@@ -9,9 +9,14 @@ using Xunit;
 namespace factors.Tests
 {
     // Каждая работа из JOBS.md проверяется через Main программы, во временной папке с известными входными файлами
-    public class JobsTests
+    public class JobsTests : IDisposable
     {
         string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
 
         //запускает Main с номером эксперимента n; shown получает окно после отрисовки, затем окно закрывается
         string Run(int n, Action<Form> shown = null)
