@@ -51,31 +51,22 @@ namespace factors.Tests
             return output.ToString();
         }
 
-        //пишет серое изображение name, grey[y, x] - яркость пикселя
-        void Image(string name, int[,] grey)
+        //пишет серое изображение name размером width x height, grey(x, y) - яркость пикселя
+        void Image(string name, int width, int height, Func<int, int, int> grey)
         {
-            using (Bitmap bitmap = new Bitmap(grey.GetLength(1), grey.GetLength(0), PixelFormat.Format24bppRgb))
+            using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
             {
-                for (int y = 0; y < bitmap.Height; y++)
-                    for (int x = 0; x < bitmap.Width; x++)
-                        bitmap.SetPixel(x, y, Color.FromArgb(grey[y, x], grey[y, x], grey[y, x]));
+                for (int y = 0; y < height; y++)
+                    for (int x = 0; x < width; x++)
+                        bitmap.SetPixel(x, y, Color.FromArgb(grey(x, y), grey(x, y), grey(x, y)));
                 bitmap.Save(Path.Combine(dir, name), ImageFormat.Bmp);
             }
-        }
-
-        static int[,] Fill(int width, int height, Func<int, int, int> grey)
-        {
-            int[,] result = new int[height, width];
-            for (int y = 0; y < height; y++)
-                for (int x = 0; x < width; x++)
-                    result[y, x] = grey(x, y);
-            return result;
         }
 
         [Fact]
         public void Experiment7ReadsItsOwnPointsAndImage2()
         {
-            Image("image2.bmp", Fill(5, 5, (x, y) => 100));
+            Image("image2.bmp", 5, 5, (x, y) => 100);
             File.WriteAllText(Path.Combine(dir, "points7.txt"), "0001\n0002 0002\n");
             File.WriteAllText(Path.Combine(dir, "points2.txt"), "0002\n0001 0001\n0003 0003\n");
 
@@ -90,7 +81,7 @@ namespace factors.Tests
         [Fact]
         public void WindowShowsGreyPhotoWithRedSquare()
         {
-            Image("image1.bmp", Fill(20, 10, (x, y) => x < 10 ? 50 : 200));
+            Image("image1.bmp", 20, 10, (x, y) => x < 10 ? 50 : 200);
             File.WriteAllText(Path.Combine(dir, "points1.txt"), "0001\n0015 0005\n");
             string title = null;
             Bitmap screen = new Bitmap(30, 12);
@@ -115,7 +106,7 @@ namespace factors.Tests
         public void FactorsFileHoldsMeanAndSampleVarianceOfEachNeighbourhood()
         {
             //столбцы 0-4: 15 пикселей 129 и 10 пикселей 128; 5-9: 60, 90, 120, 150, 180; 10-12: 0; 13-14: 255
-            Image("image1.bmp", Fill(15, 5, (x, y) => x < 5 ? (y < 3 ? 129 : 128) : x < 10 ? 60 + 30 * (x - 5) : x < 13 ? 0 : 255));
+            Image("image1.bmp", 15, 5, (x, y) => x < 5 ? (y < 3 ? 129 : 128) : x < 10 ? 60 + 30 * (x - 5) : x < 13 ? 0 : 255);
             //точка (14, 0) у края: окрестность 3x3 из столбцов 12-14, строк 0-2
             File.WriteAllText(Path.Combine(dir, "points1.txt"), "0003\n0002 0002\n0007 0002\n0014 0000\n");
 
