@@ -40,7 +40,7 @@ namespace factors
             void Form1_Paint(object sender, PaintEventArgs gr)
             {
                 result = new float[bitmap.Height][];
-                g = CreateGraphics();
+                g = gr.Graphics;
 
                 //Вывод фотографии с исследуемыми окрестностями
                 for (int i = 0; i < bitmap.Height; ++i)
@@ -53,7 +53,8 @@ namespace factors
                         // This local int hides the Graphics field g, so the field is reached
                         // through this.g.
                         int g = (int)(255.0F * result[i][j]);
-                        this.g.FillRectangle(new SolidBrush(Color.FromArgb(g, g, g)), j, i, 1, 1);
+                        using (SolidBrush brush = new SolidBrush(Color.FromArgb(g, g, g)))
+                            this.g.FillRectangle(brush, j, i, 1, 1);
                     }
                 }
 
@@ -80,7 +81,8 @@ namespace factors
                     if (up >= bitmap.Height) up = bitmap.Height - 1;
 
                     //выводим окрестность
-                    this.g.DrawRectangle(new Pen(Color.Red), k, left, l, l);
+                    using (Pen pen = new Pen(Color.Red))
+                        this.g.DrawRectangle(pen, k, left, l, l);
                     //цикл по double for - иследуемой точки
 
                     //считаем матожидание величины для точки
@@ -133,6 +135,7 @@ namespace factors
                     markerx[i] = Convert.ToInt32(s.Substring(0, 4));
                     markery[i] = Convert.ToInt32(s.Substring(5,4));
                 }
+                sr.Close();
 
                 //выводим фотографию
                 Application.Run(new MainClass());
