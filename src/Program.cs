@@ -81,8 +81,7 @@ namespace factors
                     if (up >= bitmap.Height) up = bitmap.Height - 1;
 
                     //выводим окрестность
-                    using (Pen pen = new Pen(Color.Red))
-                        this.g.DrawRectangle(pen, k, left, l, l);
+                    this.g.DrawRectangle(Pens.Red, k, left, l, l);
                     //цикл по double for - иследуемой точки
 
                     //считаем матожидание величины для точки
