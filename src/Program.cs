@@ -61,8 +61,8 @@ namespace factors
                 // With l = 5, p = 2, and the window spans marker-2..marker+2, which is 5 pixels
                 // per side.
                 int p = l/2;
-                int i1 = 0, j1 = 0, k = 0;
-                int up = 0, right = 0 , left = 0;
+                int i1 = 0, j1 = 0, left = 0;
+                int bottom = 0, right = 0 , top = 0;
 
                 for (i1 = 0; i1 < m; i1++)               //m - число точек
                 {
@@ -70,23 +70,23 @@ namespace factors
                     j1 = 0; 
                     // The neighbourhood is clamped to the image. Near an edge it holds fewer than
                     // l*l pixels, and j1 counts the pixels actually summed.
-                    k = markerx[i1] - p;
+                    left = markerx[i1] - p;
                     //определяем координаты границы окрестности
-                    if (k < 0) k = 0;
+                    if (left < 0) left = 0;
                     right = markerx[i1] + p;
                     if (right >= bitmap.Width) right = bitmap.Width - 1;
-                    left = markery[i1] - p;
-                    if (left < 0) left = 0;
-                    up = markery[i1] + p;
-                    if (up >= bitmap.Height) up = bitmap.Height - 1;
+                    top = markery[i1] - p;
+                    if (top < 0) top = 0;
+                    bottom = markery[i1] + p;
+                    if (bottom >= bitmap.Height) bottom = bitmap.Height - 1;
 
                     //выводим окрестность
-                    this.g.DrawRectangle(Pens.Red, k, left, l, l);
+                    this.g.DrawRectangle(Pens.Red, left, top, l, l);
                     //цикл по double for - иследуемой точки
 
                     //считаем матожидание величины для точки
-                    for (int i = left; i <= up; i++)
-                        for (int j = k; j <= right; j++)
+                    for (int i = top; i <= bottom; i++)
+                        for (int j = left; j <= right; j++)
                         {
                             // Brightness is scaled to 0..255 and kept as an integer, so sums of
                             // squares stay exact in long. For example, brightness 0.5 gives 127.
