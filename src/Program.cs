@@ -91,7 +91,7 @@ namespace factors
                             // Brightness is scaled to 0..255 and kept as an integer, so sums of
                             // squares stay exact in long. For example, brightness 0.5 gives 127.
                             long x = (long)(255 * result[i][j]);         //результат выражаем в целых, не реальных
-                            M[i1] = M[i1] + (long)(255.0F * result[i][j]);
+                            M[i1] = M[i1] + x;
                             D[i1] = D[i1] + x * x;
                             j1++;
                         }
