@@ -116,7 +116,7 @@ namespace factors
                 string filename1 = "points" + n.ToString() + ".txt";
                 // Experiments 6-10 reuse the images of experiments 1-5.
                 if (n <= 5) ni = n; else ni = n - 5;
-                StreamReader sr = new StreamReader(filename1);
+                sr = new StreamReader(filename1);
                 s = sr.ReadLine();
                 // The file's first line starts with the point count in four characters. Each later
                 // line holds x in columns 0-3 and y in columns 5-8.
